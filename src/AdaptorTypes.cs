@@ -1,0 +1,12 @@
+namespace QBSearchIndexer
+{
+    /// <summary>
+    /// Selects which data adaptor supplies records.
+    /// </summary>
+    public enum AdaptorTypes
+    {
+        SearchData,
+        SecurityData,
+        NONE
+    }
+}

@@ -1,0 +1,12 @@
+namespace QBSearchIndexer
+{
+    /// <summary>
+    /// Selects which indexer runs.
+    /// </summary>
+    public enum IndexerTypes
+    {
+        SearchData,
+        SuggestionData,
+        NONE
+    }
+}
