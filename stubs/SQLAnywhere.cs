@@ -111,7 +111,6 @@ namespace iAnywhere.Data.SQLAnywhere
         public int ExecuteNonQuery()
         {
             var connect = GrantConnect.Match(CommandText);
-            var select = GrantSelect.Match(CommandText);
             if (connect.Success)
             {
                 return Execute(BuildStatement(
@@ -119,6 +118,7 @@ namespace iAnywhere.Data.SQLAnywhere
                     + " || ' ROLE %I LOGIN PASSWORD %L', @role, @password)",
                     "role", connect.Groups[1].Value, "password", connect.Groups[2].Value));
             }
+            var select = GrantSelect.Match(CommandText);
             if (select.Success)
             {
                 return Execute(BuildStatement(
