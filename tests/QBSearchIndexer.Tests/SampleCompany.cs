@@ -22,13 +22,14 @@ public class SampleCompany : IDisposable
     public const string IV = "u6Rt0WzN3pLk8VbE";
 
     public readonly string CompanyFile = NewCompanyFile();
-    public readonly DateTime Started = DateTime.Now;
+    public readonly DateTime Started;
     public readonly RunWorkerCompletedEventArgs Completion;
     public readonly DateTime Finished;
 
     public SampleCompany()
     {
         Load();
+        Started = DateTime.Now;
         Completion = MessageLoop.Index(CompanyFile);
         Finished = DateTime.Now;
     }
