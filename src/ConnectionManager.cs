@@ -57,8 +57,10 @@ namespace QBSearchIndexer
                     // session instead of returning it to a pool.
                     connectionString += ";Pooling=false";
 
-                    _serverConnection = new SAConnection(connectionString);
-                    _serverConnection.Open();
+                    // Kept only once it is open, so the next call tries again after a failed open.
+                    var connection = new SAConnection(connectionString);
+                    connection.Open();
+                    _serverConnection = connection;
                 
             }
             return _serverConnection;

@@ -6,8 +6,8 @@ namespace QBSearchIndexer
     {
         /// <summary>
         /// Zero-fills the text between the last two carets, skipping one character after the
-        /// second-last caret. For example "a^xB12^z" becomes "a^xB00^z", since lengthToBeChanged =
-        /// 6 - 1 - 2 = 3 covers "B12"... with start at 3, "12" only if length 2.
+        /// second-last caret. For example "a^xB12^z" becomes "a^x000^z", since lengthToBeChanged =
+        /// 6 - 1 - 2 = 3 covers "B12", from index 3.
         /// </summary>
         public static string GetPayrollItemSearchString(string inputString)
         {
@@ -26,12 +26,12 @@ namespace QBSearchIndexer
                         int lengthToBeChanged = lastIndex - secondLastIndex - 2;
                         if (lengthToBeChanged > 0)
                         {
-                            string queryString = inputString.Substring(secondLastIndex + 2, lengthToBeChanged);
                             string replaceString = new string('0', lengthToBeChanged);
 
-                            // Replace swaps every occurrence of that text in the whole string, not
-                            // only the part between the carets.
-                            returnString = inputString.Replace(queryString, replaceString);
+                            // Only the part between the carets is swapped, not the same text
+                            // elsewhere in the string.
+                            returnString = inputString.Substring(0, secondLastIndex + 2) + replaceString
+                                + inputString.Substring(lastIndex);
                         }
                     }
                 }

@@ -30,7 +30,8 @@ namespace QBSearchIndexer
         }
 
         /// <summary>
-        /// Runs only when the collector finalizes the instance.
+        /// Runs only for an indexer whose run did not complete: completion closes the shared
+        /// search-user connection itself, so a finished indexer can't close it under a later run.
         /// </summary>
         ~QBSearchIndexer()
         {
@@ -141,6 +142,8 @@ namespace QBSearchIndexer
                 var rowDeleted = this.ClearIndexingLock();
                 Logger.Log("Removed Indexing lock no " + rowDeleted);
                 ConnectionManager.Instance.CloseSearchIndexDBConnection();
+                ConnectionManager.Instance.CloseSearchIndexUserConnection();
+                GC.SuppressFinalize(this);
             }
             catch (Exception ex)
             {

@@ -5,6 +5,7 @@ using Lucene.Net.Index;
 using Lucene.Net.Store;
 using QBSearchIndexer.DataModel;
 using System;
+using System.Globalization;
 using System.IO;
 using Lucene.Net.Util;
 
@@ -166,7 +167,7 @@ namespace QBSearchIndexer
             string searchKey = nameSearchKey + ","
                     + oldDoc.entity_id.ToString() + ","
                     + oldDoc.transaction_date.ToString("yyyyMMddHHmmss.fff") + ","
-                    + oldDoc.amount_amt + ","
+                    + oldDoc.amount_amt.ToString(CultureInfo.InvariantCulture) + ","
                     + searchStoreData;
 
             try
@@ -265,14 +266,19 @@ namespace QBSearchIndexer
 
         /// <summary>
         /// Flushes the last pending run, adds the time marker, then commits and closes. After this
-        /// the indexer can't be reused, because the analyzer and directory are closed.
+        /// the indexer can't be reused, because the analyzer and directory are closed. On failure
+        /// the writer is closed without a commit, which keeps the index as it was and releases its
+        /// lock, and the error is rethrown.
         /// </summary>
         public void FinishIndexing()
         {
             try
             {
-                // after reading all the records, index any remaining data
-                AddDocumentToLuceneDataStore();
+                // after reading all the records, index any remaining data (none when no record came)
+                if (_cumulativeSearchData.Length > 0)
+                {
+                    AddDocumentToLuceneDataStore();
+                }
                 WriteIndexingTime();
                 Writer.Optimize();
                 Writer.Commit();
@@ -287,6 +293,13 @@ namespace QBSearchIndexer
             {
                 Logger.Log("Exception raised in FinishIndexing");
                 Logger.Log(ex);
+                if (_indexWriter != null)
+                {
+                    _indexWriter.Rollback();
+                    _indexWriter = null;
+                }
+                _indexDirectory.Dispose();
+                throw ex;
             }
         }
     }

@@ -256,6 +256,12 @@ namespace Lucene.Net.Index
             writer.Commit();
         }
 
+        /// <summary>Closes without committing, which releases the write lock.</summary>
+        public void Rollback()
+        {
+            writer.Rollback();
+        }
+
         public void Dispose()
         {
             writer.Dispose();

@@ -132,7 +132,8 @@ namespace QBSearchIndexer.DataIndexer
             {
                 // The writer is optimized and committed before it is disposed, so the finished
                 // index is on disk. After this, InitializeIndexer must run again before reuse.
-                // Errors are logged but not rethrown.
+                // On an error the writer is closed without a commit, which releases its lock, the
+                // reader and directory are closed too, and the error is rethrown.
                 Writer.Optimize();
                 Writer.Commit();
                 Writer.Dispose();
@@ -146,6 +147,19 @@ namespace QBSearchIndexer.DataIndexer
             {
                 Logger.Log("Excpetion raised in FinishIndexing of SuggestionDataIndexer");
                 Logger.Log(e);
+                if (_indexWriter != null)
+                {
+                    _indexWriter.Rollback();
+                    _indexWriter = null;
+                }
+                if (_indexReader != null)
+                {
+                    _indexReader.Dispose();
+                    _indexReader = null;
+                }
+                _indexDirectory.Dispose();
+                _indexDirectory = null;
+                throw e;
             }
         }
     }
@@ -197,6 +211,7 @@ namespace QBSearchIndexer.DataIndexer
                 {
                     Logger.Log("IOException raised in LuceneIterator");
                     Logger.Log(e);
+                    throw e;
                 }
             }
 

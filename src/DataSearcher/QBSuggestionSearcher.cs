@@ -97,6 +97,8 @@ namespace QBSearchIndexer.DataSearcher
             var isSuccess = true;
             try
             {
+                // Drops the hits of an earlier search before this one fills the list.
+                _resultSetIterator.InitializeEnumerator();
                 if (text.Length > 0)
                 {
                     var query = _parser.Parse(text);

@@ -28,9 +28,13 @@ namespace QBSearchIndexer.DataSearcher
             }
         }
 
+        /// <summary>
+        /// Empties the hit list and moves back before its first id, ready for the next search.
+        /// </summary>
         public void InitializeEnumerator()
         {
-            throw new NotSupportedException();
+            ResultDocIdList.Clear();
+            position = -1;
         }
 
         int position = -1;

@@ -30,6 +30,26 @@ public class IndexingRuleTests
         Directory.Delete(Path.GetDirectoryName(companyFile), true);
     }
 
+    [Fact]
+    public void AFailedFinishIsRethrownAndLeavesTheIndexFreeForTheNextRun()
+    {
+        var companyFile = SampleCompany.NewCompanyFile();
+        var date = new DateTime(2026, 1, 1);
+        var failing = SearchDataFactory.GetIndexerType(IndexerTypes.SearchData);
+        failing.InitializeIndexer(companyFile);
+        failing.IndexData(new DocumentData(EntityTypes.INVOICE, 1, date, 10, "alpha"));
+        // A customer record short of its model's fields fails when the last run is flushed.
+        failing.IndexData(new DocumentData(EntityTypes.CUSTOMER, 2, date, 0, "0^Beta"));
+        Assert.ThrowsAny<Exception>(() => failing.FinishIndexing());
+
+        var next = SearchDataFactory.GetIndexerType(IndexerTypes.SearchData);
+        next.InitializeIndexer(companyFile);
+        next.IndexData(new DocumentData(EntityTypes.INVOICE, 3, date, 10, "gamma"));
+        next.FinishIndexing();
+        Assert.Equal(new[] { "21:3" }, SampleCompany.Entities(companyFile, "gamma"));
+        Directory.Delete(Path.GetDirectoryName(companyFile), true);
+    }
+
     [Theory]
     [InlineData(EntityTypes.CUSTOMER, 43, 1, "<1><2>", "<12><13><14>", "<17><18><19><20>", "<25><26><27><28>")]
     [InlineData(EntityTypes.VENDOR, 30, 0, "<0><1>", "<4><5><6>", "<7><8><9><10>", "<15><16><17><18>")]
@@ -78,6 +98,47 @@ public class IndexingRuleTests
         }
         Assert.Equal(0m, rows.Single(row => row.entity_id == 2001).amount_amt);
         Assert.Equal(18.50m, rows.Single(row => row.entity_id == 501).amount_amt);
+    }
+
+    [Fact]
+    public void AServerConnectionThatFailedToOpenIsOpenedAgainOnTheNextCall()
+    {
+        var connectionString = Environment.GetEnvironmentVariable("QBSEARCH_CONNECTION");
+        ConnectionManager.Instance.CloseSearchIndexDBConnection();
+        // The database engine is not reachable yet.
+        Environment.SetEnvironmentVariable("QBSEARCH_CONNECTION", connectionString + ";Host=localhost:1");
+        try
+        {
+            Assert.ThrowsAny<Exception>(() => ConnectionManager.Instance.GetServerConnectionCommand());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("QBSEARCH_CONNECTION", connectionString);
+        }
+        using (var command = ConnectionManager.Instance.GetServerConnectionCommand())
+        {
+            command.CommandText = "SELECT 1";
+            command.ExecuteNonQuery();
+        }
+        ConnectionManager.Instance.CloseSearchIndexDBConnection();
+    }
+
+    [Fact]
+    public void AFinishedIndexerLeavesTheSearchUserConnectionOfALaterReadOpen()
+    {
+        var companyFile = SampleCompany.NewCompanyFile();
+        Assert.Null(MessageLoop.Index(companyFile).Error);
+        using (var command = ConnectionManager.Instance.GetSearchUserConnectionCommand())
+        {
+            // The finished indexer is collected while the later read is under way.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            command.CommandText = "SELECT count(*) FROM QBAdminGroup.v_search_data";
+            command.ExecuteReader().Close();
+        }
+        ConnectionManager.Instance.CloseSearchIndexUserConnection();
+        ConnectionManager.Instance.CloseSearchIndexDBConnection();
+        Directory.Delete(Path.GetDirectoryName(companyFile), true);
     }
 
     [Fact]

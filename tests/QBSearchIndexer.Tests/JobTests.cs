@@ -92,6 +92,13 @@ public class JobTests
         var searcher = new QBSuggestionSearcher(company.CompanyFile);
         searcher.InitializeComponents();
         Assert.False(searcher.SearchSuggestions(string.Empty, 10));
+        // A later search on the same searcher gives its own words alone.
+        searcher.SearchSuggestions("acm*", 10);
+        searcher.SearchSuggestions("glob*", 10);
+        var words = searcher.GetEnumerator();
+        Assert.True(words.MoveNext());
+        Assert.Equal("globex", words.Current);
+        Assert.False(words.MoveNext());
         searcher.ReleaseComponents();
     }
 
