@@ -1,10 +1,5 @@
 using System;
-using System.Data.Sql;
-using System.Data.SqlClient;
-using System.Security.Cryptography;
 using iAnywhere.Data.SQLAnywhere;
-using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 using ManagedCommon.Utils;
 
 namespace QBSearchIndexer
@@ -119,13 +114,11 @@ namespace QBSearchIndexer
 
         public SACommand GetServerConnectionCommand()
         {
-            SACommand command;
             try
             {
                 // The server connection is opened here on first use and is shared by every command
                 // this returns.
-                command = GetServerConnection().CreateCommand();
-                return command;
+                return GetServerConnection().CreateCommand();
             }
             catch (Exception e)
             {

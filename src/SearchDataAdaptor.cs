@@ -57,13 +57,13 @@ namespace QBSearchIndexer
                     var transaction_Date = ((DateTime)_dataReader[3]);
                     var search_Data = ((string)_dataReader[4]);
 
-                    // Enum.Parse on a numeric string also accepts values the enum does not define.
-                    if ((EntityTypes)Enum.Parse(typeof(EntityTypes), entity_Type.ToString()) == EntityTypes.PAYROLL_ITEM)
+                    // The cast also accepts values the enum does not define.
+                    if ((EntityTypes)entity_Type == EntityTypes.PAYROLL_ITEM)
                     {
                         search_Data = PayrollItemStringParser.GetPayrollItemSearchString(search_Data);
                     }
 
-                    documentData = new DocumentData((EntityTypes)Enum.Parse(typeof(EntityTypes), entity_Type.ToString()),
+                    documentData = new DocumentData((EntityTypes)entity_Type,
                                                          entity_Id,
                                                          transaction_Date,
                                                          amount_Amt,

@@ -7,7 +7,6 @@ using QBSearchIndexer.DataModel;
 using System;
 using System.Globalization;
 using System.IO;
-using Lucene.Net.Util;
 
 
 namespace QBSearchIndexer
@@ -252,9 +251,7 @@ namespace QBSearchIndexer
                     // The record that ended the previous run begins the new one; the separator
                     // keeps element 1 meaningful.
                     oldDoc = (DocumentData)newDoc.Clone();
-                    _cumulativeSearchData = string.Empty;
-                    _cumulativeSearchData = _cumulativeSearchData + "@@@" +
-                        newDoc.search_data;
+                    _cumulativeSearchData = "@@@" + newDoc.search_data;
                 }
             }
             catch (Exception ex)

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Linq;
 using iAnywhere.Data.SQLAnywhere;
 
 namespace QBSearchIndexer
@@ -77,17 +76,13 @@ namespace QBSearchIndexer
             // Read's result is ignored. If no row exists, indexing the column throws and ReadData
             // rethrows; a non-string value fails the cast.
             _keyReader.Read();
-            string keyData = (string)_keyReader[0];
-
-            return keyData;
+            return (string)_keyReader[0];
         }
 
         private string GetIV()
         {
             _IVReader.Read();
-            string IVData = (string)_IVReader[0];
-
-            return IVData;
+            return (string)_IVReader[0];
         }
 
         /// <summary>

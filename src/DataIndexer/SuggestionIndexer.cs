@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Lucene.Net.Store;
-using Lucene.Net.Util;
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Index;
@@ -23,7 +20,7 @@ namespace QBSearchIndexer.DataIndexer
         //Indexer object for the indexer
         private IndexWriter _indexWriter;
 
-        //Direcotry of the Index
+        //Directory of the Index
         private Lucene.Net.Store.Directory _indexDirectory;
 
         //Index Reader Object
@@ -106,7 +103,6 @@ namespace QBSearchIndexer.DataIndexer
                 // Each distinct term of cumulative_search_data becomes one document with a stored,
                 // analyzed "word" field, so every indexed word appears once.
                 WordDictionary wd = new WordDictionary(Reader, "cumulative_search_data");
-                StandardAnalyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_30);
                 IEnumerator it = wd.GetWordIterator();
                 // Current is read exactly once per step here, because any further read of Current
                 // would advance the iterator again.

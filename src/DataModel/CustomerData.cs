@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 
 namespace QBSearchIndexer.DataModel
@@ -74,7 +73,7 @@ namespace QBSearchIndexer.DataModel
             // needs at least 42 entries, and a null entry throws at TrimEnd.
             for (int i = 1; i < (int)Fields.IS_HIDDEN; i++)
             {
-                Fields field = (Fields)Enum.Parse(typeof(Fields), i.ToString());
+                Fields field = (Fields)i;
                                 
                 if (NameFields.Contains(field))
                 {

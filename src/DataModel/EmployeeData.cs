@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 
 namespace QBSearchIndexer.DataModel
@@ -60,7 +59,7 @@ namespace QBSearchIndexer.DataModel
             // entries, and a null entry throws at TrimEnd.
             for (int i = 0; i < (int)Fields.IS_HIDDEN; i++)
             {
-                Fields field = (Fields)Enum.Parse(typeof(Fields), i.ToString());
+                Fields field = (Fields)i;
 
                 if (NameFields.Contains(field))
                 {

@@ -1,10 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Lucene.Net.Analysis.Standard;
-using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
@@ -142,7 +140,7 @@ namespace QBSearchIndexer.DataSearcher
         {
             try
             {
-                Filter dateRangeFilter = null, amountRangeFilter = null, searchedKeywordFilter = null;
+                Filter dateRangeFilter = null, amountRangeFilter = null;
                 DocIdSet dateRangeDocIdSet = null, amountRangeDocIdSet = null;
                 // Resets the per-type lists and cursors before this search fills them.
                 _resultSetIterator.InitializeEnumerator();
@@ -204,7 +202,7 @@ namespace QBSearchIndexer.DataSearcher
                 // The query becomes a filter so its matches can be held as a bit set sized MaxDoc
                 // and narrowed in place by each range filter.
                 var filteredQuery = new QueryWrapperFilter(query);
-                var searchedDocuments = ((Filter)filteredQuery).GetDocIdSet(_reader);
+                var searchedDocuments = filteredQuery.GetDocIdSet(_reader);
                 var bitSetSearchedDoc = new OpenBitSetDISI(searchedDocuments.Iterator(), _reader.MaxDoc);
 
                 //Applying both the filters

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.Search;
 
 namespace QBSearchIndexer.DataSearcher
 {

@@ -5,7 +5,6 @@ using Lucene.Net.Index;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
-using Lucene.Net.Util;
 using Version = Lucene.Net.Util.Version;
 
 namespace QBSearchIndexer.DataSearcher
