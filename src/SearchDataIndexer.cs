@@ -160,10 +160,10 @@ namespace QBSearchIndexer
         {
             Document doc = new Document();
 
-            int nameSearchKey = (int)oldDoc.entity_type;
+            int entityType = (int)oldDoc.entity_type;
             // Plain key line of type,id,date,amount,stored data; it is encrypted before storing so
             // the index holds no readable copy.
-            string searchKey = nameSearchKey + ","
+            string searchKey = entityType + ","
                     + oldDoc.entity_id.ToString() + ","
                     + oldDoc.transaction_date.ToString("yyyyMMddHHmmss.fff") + ","
                     + oldDoc.amount_amt.ToString(CultureInfo.InvariantCulture) + ","
@@ -180,7 +180,7 @@ namespace QBSearchIndexer
                     txnDate = 19010101;
                 }
 
-                doc.Add(new Field("entity_type", nameSearchKey.ToString(),
+                doc.Add(new Field("entity_type", entityType.ToString(),
                     Field.Store.NO, Field.Index.NOT_ANALYZED));
 
                 NumericField txnDocField = new NumericField("transaction_date", Field.Store.NO, true);

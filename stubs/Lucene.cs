@@ -25,6 +25,11 @@ namespace Lucene.Net.Util
         }
     }
 
+    public static class NumericUtils
+    {
+        public const int PRECISION_STEP_DEFAULT = LU.NumericUtils.PRECISION_STEP_DEFAULT;
+    }
+
     public class OpenBitSetDISI
     {
         private readonly LU.OpenBitSetDISI bits;
@@ -105,7 +110,7 @@ namespace Lucene.Net.Documents
         }
     }
 
-    /// <summary>Indexed with the default precision step, 4, that the range filters use.</summary>
+    /// <summary>Indexed with the default precision step, NumericUtils.PRECISION_STEP_DEFAULT, that the range filters use.</summary>
     public class NumericField : AbstractField
     {
         private readonly string name;

@@ -69,9 +69,9 @@ namespace QBSearchIndexer.DataModel
             // "Q" + "Doe" gives "JohnQDoe".
             string[] searchDatas = new string[5];
 
-            // Starts at 1, so IS_JOB is never indexed, and stops before IS_HIDDEN. SearchData
+            // Starts at NAME, so IS_JOB is never indexed, and stops before IS_HIDDEN. SearchData
             // needs at least 42 entries, and a null entry throws at TrimEnd.
-            for (int i = 1; i < (int)Fields.IS_HIDDEN; i++)
+            for (int i = (int)Fields.NAME; i < (int)Fields.IS_HIDDEN; i++)
             {
                 Fields field = (Fields)i;
                                 

@@ -175,21 +175,21 @@ namespace QBSearchIndexer.DataSearcher
                     // 250.
                     if (filter.FilterType == FilterType.LesserThan)
                     {
-                        // 4 is the Lucene precision step; a numeric range filter relies on the
-                        // same step the field was indexed with.
-                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", 4, null, filter.Amount2, true, false);
+                        // A numeric range filter relies on the same precision step the field was
+                        // indexed with, here the default one.
+                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", NumericUtils.PRECISION_STEP_DEFAULT, null, filter.Amount2, true, false);
                     }
                     else if (filter.FilterType == FilterType.GreaterThan)
                     {
-                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", 4, filter.Amount2, null, false, true);
+                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", NumericUtils.PRECISION_STEP_DEFAULT, filter.Amount2, null, false, true);
                     }
                     else if (filter.FilterType == FilterType.EqualTo)
                     {
-                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", 4, filter.Amount2, filter.Amount2, true, true);
+                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", NumericUtils.PRECISION_STEP_DEFAULT, filter.Amount2, filter.Amount2, true, true);
                     }
                     else if (filter.FilterType == FilterType.InBetween)
                     {
-                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", 4, filter.Amount1, filter.Amount2, true, true);
+                        amountRangeFilter = NumericRangeFilter.NewFloatRange("amount_amt", NumericUtils.PRECISION_STEP_DEFAULT, filter.Amount1, filter.Amount2, true, true);
                     }
                     else
                     {
