@@ -27,6 +27,8 @@ public class IndexingRuleTests
         Assert.Equal("21:1:alpha", merged["entity_type"] + ":" + merged["entity_id"] + ":" + merged["search_data"]);
         Assert.Equal(new[] { "21:2" }, SampleCompany.Entities(companyFile, "gamma"));
         Assert.Equal(new[] { "22:2" }, SampleCompany.Entities(companyFile, "delta"));
+        // The indexer read its key on the server connection, which a run's completion would close.
+        ConnectionManager.Instance.CloseSearchIndexDBConnection();
         Directory.Delete(Path.GetDirectoryName(companyFile), true);
     }
 
@@ -47,6 +49,7 @@ public class IndexingRuleTests
         next.IndexData(new DocumentData(EntityTypes.INVOICE, 3, date, 10, "gamma"));
         next.FinishIndexing();
         Assert.Equal(new[] { "21:3" }, SampleCompany.Entities(companyFile, "gamma"));
+        ConnectionManager.Instance.CloseSearchIndexDBConnection();
         Directory.Delete(Path.GetDirectoryName(companyFile), true);
     }
 

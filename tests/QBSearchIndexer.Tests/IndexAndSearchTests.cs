@@ -5,13 +5,13 @@ using System.Linq;
 using QBSearchIndexer.DataSearcher;
 using Xunit;
 
-/// <summary>One test a job of the library, on the sample company as the example indexes it.</summary>
+/// <summary>One test for each use the host makes of the library, on the sample company as the example indexes it.</summary>
 [Collection("SampleCompany")]
-public class JobTests
+public class IndexAndSearchTests
 {
     readonly SampleCompany company;
 
-    public JobTests(SampleCompany company)
+    public IndexAndSearchTests(SampleCompany company)
     {
         this.company = company;
     }
